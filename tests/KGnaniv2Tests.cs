@@ -193,8 +193,8 @@ namespace KGnaniv2BD.Tests
                 Assert.Contains(Inactividad, Assert.Throws<COMException>(() => llamadas[i](clientes[i])).Message);
             }
             object parametros = null;
-            Assert.Throws<COMException>(() => clientes[6].AS_Execute("P", "", ref parametros, ref parametros));
-            Assert.Equal(0, clientes[7].ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
+            Assert.Throws<COMException>(() => clientes[llamadas.Length].AS_Execute("P", "", ref parametros, ref parametros));
+            Assert.Equal(0, clientes[llamadas.Length + 1].ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
             Assert.False(string.IsNullOrEmpty(error));
         }
 
