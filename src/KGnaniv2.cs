@@ -343,6 +343,11 @@ namespace KGnaniv2BD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // The previous channel, broken or not, is released before it is replaced.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             //Getting Channel
             com = new ServiceWrapper<ServiceReference.IKGnaniv2WCF>(valueA, valueB).Channel;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -145,11 +146,13 @@ namespace KGnaniv2BD.Tests
         public void Reconexion_RepiteElLoginYLaLlamada()
         {
             KGnaniv2 servidor = Conectar("clave", 0);
+            IClientChannel anterior = (IClientChannel)typeof(KGnaniv2).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(servidor);
             Reiniciar();
             int leidas;
             object parametros = DBNull.Value;
             object owner = null;
             Assert.Equal(new object[0], servidor.AS_GetRecords("Vacio", -1, out leidas, 0, "", ref parametros, ref owner));
+            Assert.Equal(CommunicationState.Closed, anterior.State);
             Reiniciar();
             object salida;
             string error;
