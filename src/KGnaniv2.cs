@@ -18,7 +18,7 @@ namespace KGnaniv2BD
         /// Stores the endpoint arguments and opens a new channel, and every reconnect repeats this
         /// with the stored values, so it must be called before any other member.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
 
         /// <summary>
         /// Returns the server's login result. A connection loss or timeout is reported as 0 with
@@ -116,8 +116,8 @@ namespace KGnaniv2BD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         /// <summary>
         /// Rebuilds the channel and replays the last login. This assumes Set_Appserver and
@@ -127,7 +127,7 @@ namespace KGnaniv2BD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // The fresh channel starts a new server session, so the login has to be repeated
             // before any provider call will work.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -339,17 +339,17 @@ namespace KGnaniv2BD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
             // The previous channel, broken or not, is released before it is replaced.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
             //Getting Channel
-            com = new ServiceWrapper<ServiceReference.IKGnaniv2WCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKGnaniv2WCF>(pStServidor, pStPuerto).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)

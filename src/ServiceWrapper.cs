@@ -8,16 +8,16 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Makes a session channel of contract T for the application server at host valueA and TCP
-    /// port valueB: net.tcp://valueA:valueB/ followed by T's type name.
+    /// Makes a session channel of contract T for the application server at host pStServidor and
+    /// TCP port pStPuerto: net.tcp://pStServidor:pStPuerto/ followed by T's type name.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/" + typeof(T).Name));
             SerializadorTiposConocidos.Aplicar(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
