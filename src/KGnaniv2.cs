@@ -144,28 +144,28 @@ namespace KGnaniv2BD
                 CommandText = "";
             }
             // A DBNull from the COM side becomes "", which is then wrapped below as a one-element
-            // array. Example: Params = DBNull gives microParams = { "" }.
+            // array. Example: Params = DBNull gives parametros = { "" }.
             if (Params is System.DBNull)
             {
                 Params = "";
             }
-            object[] microParams;
+            object[] parametros;
             // The service contract takes object[], so any non-array value is wrapped as a single
             // element.
             if (Params is object[] && !(Params is DBNull))
             {
-                microParams = (object[])Params;
+                parametros = (object[])Params;
             }
             else
             {
-                microParams = new object[1];
-                microParams[0] = Params;
+                parametros = new object[1];
+                parametros[0] = Params;
             }
             try
             {
-                object rta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref microParams, ref OwnerData);
+                object rta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 // After the call, Params handed back to the caller is always "". Any values the
-                // server returned in microParams are not passed back.
+                // server returned in parametros are not passed back.
                 Params = "";
                 return rta;
             }
@@ -176,14 +176,14 @@ namespace KGnaniv2BD
             catch (CommunicationException exc)
             {
                 InicializaServer();
-                object rta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref microParams, ref OwnerData);
+                object rta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
                 return rta;
             }
             catch (TimeoutException exc)
             {
                 InicializaServer();
-                object rta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref microParams, ref OwnerData);
+                object rta = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
                 return rta;
             }
@@ -361,9 +361,9 @@ namespace KGnaniv2BD
                 g_data_in = p_data_in;
                 // The cast throws if the input is not an object[]. The general catch turns that
                 // into a COMException carrying only the message.
-                object[] microParams = (object[])p_data_in;
+                object[] parametros = (object[])p_data_in;
                 object[] w_data_out;
-                int rta = com.ProgramLogin(microParams, out w_data_out, out p_txtError);
+                int rta = com.ProgramLogin(parametros, out w_data_out, out p_txtError);
                 p_data_out = w_data_out;
                 return rta;
 
@@ -396,21 +396,21 @@ namespace KGnaniv2BD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] microParams;
+            object[] parametros;
             if (pDataIN is DBNull)
             {
-                microParams = new object[1];
-                microParams[0] = "";
+                parametros = new object[1];
+                parametros[0] = "";
             }
             else
             {
-                microParams = (object[])pDataIN;
+                parametros = (object[])pDataIN;
             }
 
             try
             {
                 object[] w_data_out;
-                int rta = com.Generic(microParams, out w_data_out);
+                int rta = com.Generic(parametros, out w_data_out);
                 pDataOUT = w_data_out;
                 return rta;
             }
@@ -488,9 +488,9 @@ namespace KGnaniv2BD
             try
             {
 
-                object[] microParams = (object[])pArrPrograma;
+                object[] parametros = (object[])pArrPrograma;
                 object[] data_out;
-                com.BuscarPathProgramaArreglo(microParams, pStParams, pStTipUsua, pStCodUsua, out data_out);
+                com.BuscarPathProgramaArreglo(parametros, pStParams, pStTipUsua, pStCodUsua, out data_out);
                 pDataOUT = data_out;
             }
             catch (FaultException exc)
@@ -515,8 +515,8 @@ namespace KGnaniv2BD
         {
             try
             {
-                object[] microParams = (object[])pDataIN;
-                int rta = com.GenerarRMT(microParams);
+                object[] parametros = (object[])pDataIN;
+                int rta = com.GenerarRMT(parametros);
                 return rta;
             }
             catch (FaultException exc)
@@ -541,8 +541,8 @@ namespace KGnaniv2BD
         {
             try
             {
-                object[] microParams = (object[])pDataIN;
-                com.AsignaEmpresa(microParams);
+                object[] parametros = (object[])pDataIN;
+                com.AsignaEmpresa(parametros);
             }
             catch (FaultException exc)
             {
@@ -570,9 +570,9 @@ namespace KGnaniv2BD
         {
             try
             {
-                object[] microParams = (object[])pDataIN;
+                object[] parametros = (object[])pDataIN;
                 object[] data_out;
-                int rta = com.EjecutarSQL(microParams, out data_out, out pStError);
+                int rta = com.EjecutarSQL(parametros, out data_out, out pStError);
                 pDataOUT = data_out;
                 return rta;
             }
@@ -586,18 +586,18 @@ namespace KGnaniv2BD
                 InicializaServer();
                 // The input is cast again because the variables from the try block are out of
                 // scope here.
-                object[] microParams = (object[])pDataIN;
+                object[] parametros = (object[])pDataIN;
                 object[] data_out;
-                int rta = com.EjecutarSQL(microParams, out data_out, out pStError);
+                int rta = com.EjecutarSQL(parametros, out data_out, out pStError);
                 pDataOUT = data_out;
                 return rta;
             }
             catch (TimeoutException exc)
             {
                 InicializaServer();
-                object[] microParams = (object[])pDataIN;
+                object[] parametros = (object[])pDataIN;
                 object[] data_out;
-                int rta = com.EjecutarSQL(microParams, out data_out, out pStError);
+                int rta = com.EjecutarSQL(parametros, out data_out, out pStError);
                 pDataOUT = data_out;
                 return rta;
             }
