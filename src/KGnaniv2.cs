@@ -55,7 +55,7 @@ namespace KGnaniv2BD
         /// This user-facing text replaces the exception message whenever a timeout, or in some
         /// members a connection loss, is reported instead of retried.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private ServiceReference.IKGnaniv2WCF com;
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace KGnaniv2BD
             }
             catch (TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -250,7 +250,7 @@ namespace KGnaniv2BD
             catch (TimeoutException exc)
             {
                 // Unlike AS_ApplyUpdates and AS_GetRecords, a timeout here is not retried.
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -276,7 +276,7 @@ namespace KGnaniv2BD
             }
             catch (TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -302,7 +302,7 @@ namespace KGnaniv2BD
             }
             catch (TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -331,7 +331,7 @@ namespace KGnaniv2BD
             }
             catch (TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -422,11 +422,11 @@ namespace KGnaniv2BD
             {
                 // Generic and the members after it do not reconnect. Connection loss and timeout
                 // both show the inactivity message.
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -446,11 +446,11 @@ namespace KGnaniv2BD
             }
             catch (CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -471,11 +471,11 @@ namespace KGnaniv2BD
             }
             catch (CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -499,11 +499,11 @@ namespace KGnaniv2BD
             }
             catch (CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -525,11 +525,11 @@ namespace KGnaniv2BD
             }
             catch (CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
@@ -550,11 +550,11 @@ namespace KGnaniv2BD
             }
             catch (CommunicationException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exc)
             {
-                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exc)
             {
